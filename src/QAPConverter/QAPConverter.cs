@@ -151,8 +151,9 @@ namespace DallaZo
         {
             RichTextBox rtbCopy = new RichTextBox();
             InitRichTextBoxProperties(rtbCopy);
-            rtbCopy.Rtf = rtf;
             rtbCopy.BorderStyle = BorderStyle.None;
+            rtbCopy.CreateControl();
+            rtbCopy.Rtf = rtf;
             rtbCopy.ContentsResized += new System.Windows.Forms.ContentsResizedEventHandler(textControl_ContentsResized);
             return rtbCopy;
         }
