@@ -46,7 +46,7 @@ int DeleteObject(void *obj)
 int GetTextMetricsW(void *hdc, TEXTMETRIC *tm)
 {
     void *font = 0, *family;
-    int i, style;
+    int i, style, lineSpacing;
     float pixels;
     uint16_t em, ascent, descent, spacing;
     for (i = 0; i < SLOTS; i++)
@@ -64,7 +64,8 @@ int GetTextMetricsW(void *hdc, TEXTMETRIC *tm)
     tm->i[2] = (int) (pixels * descent / spacing + 0.5f);
     tm->i[0] = tm->i[1] + tm->i[2];
     tm->i[3] = tm->i[0] - (int) (pixels * em / spacing + 0.5f);
-    tm->i[4] = (int) (pixels + 0.5f) > tm->i[0] ? (int) (pixels + 0.5f) - tm->i[0] : 0;
+    lineSpacing = (int) (pixels + 0.5f);
+    tm->i[4] = lineSpacing > tm->i[0] ? lineSpacing - tm->i[0] : 0;
     tm->i[7] = style & 1 ? 700 : 400;
     tm->italic = (style & 2) != 0;
     tm->underlined = (style & 4) != 0;
