@@ -25,6 +25,8 @@ void *SelectObject(void *hdc, void *obj)
         {
             void *old = fonts[i];
             fonts[i] = obj;
+            if (!obj)
+                dcs[i] = 0; /* the DC's own font is back: free its slot */
             return old;
         }
         if (!dcs[i] && free < 0)
