@@ -12,6 +12,8 @@ public class QAPConverterTests
         Assert.Equal(48, QAPConverter.GetMaxTokenValueInString(@"{\rtf1{\fonttbl{\f0\fswiss Arial;}}\fs24 a\fs48 b\fs36 c}", @"\fs"));
         Assert.Equal(3276, QAPConverter.GetMaxTokenValueInString(@"{\rtf1\fs24 a\fs5000 b}", @"\fs"));
         Assert.Equal(24, QAPConverter.GetMaxTokenValueInString(@"{\rtf1\fs24 a\fs99999999999 b}", @"\fs"));
+        Assert.Equal(48, QAPConverter.GetMaxTokenValueInString(@"\fs24 a\fs48", @"\fs"));
+        Assert.Equal(12, QAPConverter.GetMaxTokenValueInString(@"{\f0 a\f12 b}", @"\f"));
     }
 
     [Fact]

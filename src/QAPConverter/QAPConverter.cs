@@ -153,8 +153,8 @@ namespace DallaZo
             InitRichTextBoxProperties(rtbCopy);
             rtbCopy.BorderStyle = BorderStyle.None;
             rtbCopy.CreateControl();
-            rtbCopy.Rtf = rtf;
             rtbCopy.ContentsResized += new System.Windows.Forms.ContentsResizedEventHandler(textControl_ContentsResized);
+            rtbCopy.Rtf = rtf;
             return rtbCopy;
         }
 
@@ -210,13 +210,17 @@ namespace DallaZo
             // While we have more tokens in the text data
             while (indexOfFirstCharOfToken != -1)
             {
-                // Index of first char of digits is 3 after the first char of the token
-                int indexOfFirstCharOfDigits = indexOfFirstCharOfToken + 3;
+                // Index of first char of digits is just past the token
+                int indexOfFirstCharOfDigits = indexOfFirstCharOfToken + token.Length;
 
                 char[] terminatorChars = " \\{".ToCharArray();
 
                 // Find next whitespace/terminator char, starting after the token position (looking for end of string of digits
                 int indexOfFirstCharPastDigits = rtfData.IndexOfAny(terminatorChars, indexOfFirstCharOfDigits);
+                if (indexOfFirstCharPastDigits == -1)
+                {
+                    indexOfFirstCharPastDigits = rtfData.Length;
+                }
 
                 // Extract the substring of digits. (We could use regex or assume that all chars between the 
                 // first digit and the first terminator char are digits (there should only ever be digits following
