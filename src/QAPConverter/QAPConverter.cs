@@ -99,11 +99,7 @@ namespace DallaZo
         public static double GetLineHeightPercentage(string rtf, Size size, ref int lineHeight, ref int internalLeading, ref int externalLeading, ref double maxFontSize)
         {
 
-            int iLead = 0, eLead = 0;
-
-            List<int> lines = GetLineHeights(rtf, size, ref iLead, ref eLead);
-            internalLeading = iLead;
-            externalLeading = eLead;
+            List<int> lines = GetLineHeights(rtf, size, ref internalLeading, ref externalLeading);
 
             double fmax = GetMaxTokenValueInString(rtf, @"\fs");
             fmax = fmax / 2;
