@@ -106,9 +106,8 @@ namespace DallaZo
             fmax = fmax * 1.3333333333333333;
             maxFontSize = fmax;
 
-            int lineHeight1 = lines[0];
-            lineHeight = lineHeight1;
-            double percentageForSingleLine = ((double) lineHeight1) / fmax * 100;
+            lineHeight = lines[0];
+            double percentageForSingleLine = lineHeight / fmax * 100;
 
             lineHeightPercentage = percentageForSingleLine;
             QAPConverter.internalLeading = internalLeading;
